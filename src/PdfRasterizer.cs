@@ -20,7 +20,7 @@ public static class PdfRasterizer
     {
         var pdfBytes = File.ReadAllBytes(pdfPath);
         int total = Conversion.GetPageCount(pdfBytes);
-        string destDir = Path.GetDirectoryName(destinationPath) ?? Directory.GetCurrentDirectory();
+        string destDir = Path.GetDirectoryName(destinationPath) is { Length: > 0 } dir ? dir : Directory.GetCurrentDirectory();
         string baseName = Path.GetFileNameWithoutExtension(destinationPath);
         // With no usable destination name, the PDF's own name is used.
         if (string.IsNullOrWhiteSpace(baseName))
