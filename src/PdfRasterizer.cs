@@ -41,11 +41,11 @@ public static class PdfRasterizer
 
         foreach (var bitmap in Conversion.ToImages(pdfBytes, options: options))
         {
-            // Checked before each page is written, so pages already saved stay on disk when
-            // cancellation throws.
-            ct.ThrowIfCancellationRequested();
             using (bitmap)
             {
+                // Checked before each page is written, so pages already saved stay on disk when
+                // cancellation throws.
+                ct.ThrowIfCancellationRequested();
                 index++;
                 // One page keeps the bare name; otherwise D2 pads the page number, so page 3
                 // becomes "_page03" and page 120 stays "_page120".
